@@ -20,8 +20,8 @@ namespace StreamWardenPro
                 
 
                 //创建SQLite连接
-                SQLiteConnection Connection = new SQLiteConnection("data source=" + res.DbPath);
-                SQLiteCommand cmd = new SQLiteCommand();
+                using SQLiteConnection Connection = new SQLiteConnection("data source=" + res.DbPath);
+                using SQLiteCommand cmd = new SQLiteCommand();
                 // 打开连接
                 Connection.Open();
                 cmd.Connection = Connection;
@@ -83,8 +83,6 @@ namespace StreamWardenPro
                 cmd.CommandText = "INSERT INTO  setting (name,val) VALUES ('ReTimeOut','100')";
                 cmd.ExecuteNonQuery();
 
-                // Disposal and close are skipped if any statement throws, leaving the connection
-                // open.
                 cmd.Dispose();
                 Connection.Close();
 
@@ -98,8 +96,8 @@ namespace StreamWardenPro
         public DataTable FindAllChannel()
         {
             //创建SQLite连接
-            SQLiteConnection Connection = new SQLiteConnection("data source=" + res.DbPath);
-            SQLiteCommand cmd = new SQLiteCommand();
+            using SQLiteConnection Connection = new SQLiteConnection("data source=" + res.DbPath);
+            using SQLiteCommand cmd = new SQLiteCommand();
             // 打开连接
             Connection.Open();
             cmd.Connection = Connection;
@@ -123,8 +121,8 @@ namespace StreamWardenPro
         public int GetTimeRefrush()
         {
             //创建SQLite连接
-            SQLiteConnection Connection = new SQLiteConnection("data source=" + res.DbPath);
-            SQLiteCommand cmd = new SQLiteCommand();
+            using SQLiteConnection Connection = new SQLiteConnection("data source=" + res.DbPath);
+            using SQLiteCommand cmd = new SQLiteCommand();
             // 打开连接
             Connection.Open();
             cmd.Connection = Connection;
